@@ -82,9 +82,9 @@ namespace GarriVio
                 {
                     addr = peers[i].DeviceAddress;
                     authenticator = new BluetoothWin32Authentication(addr, codeAuthen);
-                    authenticator.Dispose();
                     serviceClass = InTheHand.Net.Bluetooth.BluetoothService.SerialPort;
                     cli.Connect(addr, serviceClass);
+                    authenticator.Dispose();
                     aStream = cli.GetStream();
                     aStream.ReadTimeout = 50;
                     return cli.Connected ? 1 : 0;
