@@ -1,5 +1,4 @@
 using System;
-using InTheHand.Net.Bluetooth.AttributeIds;
 using InTheHand.Net.Bluetooth;
 using InTheHand.Net.Sockets;
 using InTheHand.Net;

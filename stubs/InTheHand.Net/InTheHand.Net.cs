@@ -42,14 +42,6 @@ namespace InTheHand.Net.Bluetooth
     }
 }
 
-namespace InTheHand.Net.Bluetooth.AttributeIds
-{
-    // GarriVio names this namespace and calls nothing in it; a type makes it exist.
-    public static class UniversalAttributeId
-    {
-    }
-}
-
 namespace InTheHand.Net.Sockets
 {
     public class BluetoothDeviceInfo
