@@ -23,11 +23,10 @@ namespace GarriVio
         {
             try
             {
-                BluetoothClient cli = new BluetoothClient();
-                cli = null;
+                new BluetoothClient();
                 return 1;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return 0;
             }
